@@ -174,7 +174,7 @@ namespace TotalCommander.Plugin.iPhoneNet
                 {
                     // Only the OVERWRITE bit is tested, so other flags set alongside it do not
                     // stop the overwrite.
-                    if (File.Exists(localName) && (((int)copyFlags & (int)CopyFlags.OVERWRITE) != (int)CopyFlags.OVERWRITE))
+                    if (File.Exists(localName) && ((copyFlags & CopyFlags.OVERWRITE) != CopyFlags.OVERWRITE))
                         return CopyOpResult.FILE_EXISTS;
                     // The first progress call at 0 percent lets the user cancel before anything is
                     // opened or created locally.
