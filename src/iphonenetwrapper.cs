@@ -57,13 +57,11 @@ namespace TotalCommander.Plugin.iPhoneNet
                         // The size and type come from the phone per entry; the date is always the
                         // current time because no timestamp is read.
                         myPhone.GetFileInfoDetails(currentPath, out iSize, out myFileType);
-                        FindFileInfo fileInfo = new FindFileInfo(currentFile, ConvertFileType(myFileType), iSize, DateTime.Now);
-                        retVal.Add(fileInfo);
+                        retVal.Add(new FindFileInfo(currentFile, ConvertFileType(myFileType), iSize, DateTime.Now));
                     }
                     else
                     {
-                        FindFileInfo fileInfo = new FindFileInfo(currentFile, FileAttributes.Directory, 0, DateTime.Now);
-                        retVal.Add(fileInfo);
+                        retVal.Add(new FindFileInfo(currentFile, FileAttributes.Directory, 0, DateTime.Now));
                     }
                 }
             }
