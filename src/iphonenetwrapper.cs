@@ -16,7 +16,7 @@ namespace TotalCommander.Plugin.iPhoneNet
         /// Returns null when the enumerator is exhausted, which signals the end of the listing to
         /// the caller.
         /// </summary>
-        private FindFileInfo GetFiles(int searchIndex)
+        private FindFileInfo GetNextFile(int searchIndex)
         {
             if (SearchResults[searchIndex].MoveNext())
             {
@@ -155,12 +155,12 @@ namespace TotalCommander.Plugin.iPhoneNet
             // Dictionary.Add throws if this index is still open, so FindClose must have removed
             // the previous search with the same index.
             SearchResults.Add(searchIndex, GetFindFileInfoList(ConvertPath2IPhoneUnix(path)).GetEnumerator());
-            return GetFiles(searchIndex);
+            return GetNextFile(searchIndex);
         }
 
         public FindFileInfo FindNext(int searchIndex)
         {
-            return GetFiles(searchIndex);
+            return GetNextFile(searchIndex);
         }
 
         public CopyOpResult GetFile(string remoteName, string localName, CopyFlags copyFlags)
